@@ -45,6 +45,19 @@ namespace Install
             SERVER_INSTALL_ERROR = 0x6,
             UNIDENTIFIED_INSTALL_ERROR = 0x7
         };
+        private enum installTypeSelected
+        {
+            NONE = 0x0,
+            INSTALL_LOCAL = 0x1,
+            INSTALL_CLIENT = 0x2,
+            INSTALL_SERVER = 0x3
+        };
+        private enum dongleTypeSelected
+        {
+            NONE = 0x0,
+            DALRORO_3 = 0x1,
+            DALRORO_2 = 0x2
+        };
         private static int exitCode = 0;
         private static bool isConsole = false;
 
@@ -75,7 +88,7 @@ namespace Install
         {
             tempFolderPath = Path.GetTempPath(); //get temp path
             is64_bit = Environment.Is64BitOperatingSystem;
-            systemDirectory = Path.GetPathRoot(Environment.SystemDirectory);
+            systemDirectory = Path.GetPathRoot(Environment.SystemDirectory == "" ? "/" : Environment.SystemDirectory); // "" under Mono, whose root is "/"
    
             // Attaching to the parent console lets Console output reach the shell that started the
             // installer. It does nothing when started from Explorer.
@@ -297,10 +310,9 @@ namespace Install
             }
             catch (Exception e)
             {
-                // The file is retried only when the exception text matches this exact "already
-                // exists" message. Any other wording, for example in another language, goes to the
-                // failure branch.
-                if (e.Message.Equals("The file '" + destination + filename + "' already exists."))
+                // A file already at the destination is replaced: deleted, then copied again. Any
+                // other failure goes to the failure branch.
+                if (e is IOException && File.Exists(destination + filename))
                 {
                     try
                     {
@@ -652,6 +664,8 @@ namespace Install
                     }
                 }
 
+                // The sc results below must not hide a failed driver removal.
+                int driverResult = returnVal;
                 // DoesKLServerExist also refreshes isKLServerRunning, which the stop step below
                 // depends on.
                 if (DoesKLServerExist())
@@ -685,6 +699,7 @@ namespace Install
                     proc2?.WaitForExit();
                     proc1?.WaitForExit();
                 }
+                returnVal = driverResult;
 
                 // On 64-bit the files are spread over System32 and SYSWOW64, matching where the
                 // install steps placed them. DeleteFile skips names that are not there.
