@@ -275,18 +275,19 @@ namespace Install
             //basically copy files from the resources to a temp directory
             try
             {
-                Stream instream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                // Both streams are closed on the failure paths too.
+                using (Stream instream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 // FileMode.CreateNew throws IOException if a file of that name is already in the
                 // temp folder. The catch below then keeps the existing file instead of overwriting
                 // it.
-                FileStream outstream = new FileStream((tempFolderPath + filename), FileMode.CreateNew);
-                // This copies exactly instream.Length bytes one at a time, so the resource stream
-                // must report its length. A resource name that is not embedded gives a null
-                // stream; the general catch below reports that failure.
-                for (int i = 0; i < instream.Length; i++)
-                    outstream.WriteByte((byte)instream.ReadByte());
-                outstream.Close();
-                instream.Close();
+                using (FileStream outstream = new FileStream((tempFolderPath + filename), FileMode.CreateNew))
+                {
+                    // This copies exactly instream.Length bytes one at a time, so the resource stream
+                    // must report its length. A resource name that is not embedded gives a null
+                    // stream; the general catch below reports that failure.
+                    for (int i = 0; i < instream.Length; i++)
+                        outstream.WriteByte((byte)instream.ReadByte());
+                }
             }
             catch (IOException e)
             {
@@ -566,40 +567,37 @@ namespace Install
             int returnVal = 0;
             try
             {
-                // On ARM the uninstall only removes the driver through pnputil and returns. The
-                // KLServer service and the copied files are not touched on this path.
+                // On ARM the driver is removed through pnputil; the KLServer service and the copied
+                // files are then removed below, as on 64-bit.
                 if (isARM) //different driver installation method for ARM systems.
                 {
-                    Process pnpDriverInstall = new Process();
-
-                    pnpDriverInstall.StartInfo.FileName = "pnputil.exe";
-                    pnpDriverInstall.StartInfo.UseShellExecute = false;
-                    pnpDriverInstall.StartInfo.RedirectStandardOutput = true;
-                    pnpDriverInstall.StartInfo.RedirectStandardError = true;
-                    pnpDriverInstall.StartInfo.CreateNoWindow = true;
-                    // pnputil is given the file name of the added package here, not a published
-                    // oemNN.inf name.
-                    pnpDriverInstall.StartInfo.Arguments = "/delete-driver usbkey64.Inf /uninstall";
-                    pnpDriverInstall.Start();
-                    pnpDriverInstall.WaitForExit();
-                    if (pnpDriverInstall.ExitCode != 0)
+                    // pnputil deletes a package by its published oemNN.inf name only, so the
+                    // staged usbkey64.inf packages are looked up first.
+                    foreach (var publishedName in FindOemInfNames(new List<string> { "usbkey64.inf" }))
                     {
-                        WriteLog("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
-                        Console.WriteLine("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
-                        if (!isConsole)
+                        Process pnpDriverInstall = new Process();
+
+                        pnpDriverInstall.StartInfo.FileName = "pnputil.exe";
+                        pnpDriverInstall.StartInfo.UseShellExecute = false;
+                        pnpDriverInstall.StartInfo.RedirectStandardOutput = true;
+                        pnpDriverInstall.StartInfo.RedirectStandardError = true;
+                        pnpDriverInstall.StartInfo.CreateNoWindow = true;
+                        pnpDriverInstall.StartInfo.Arguments = "/delete-driver " + publishedName + " /uninstall";
+                        pnpDriverInstall.Start();
+                        pnpDriverInstall.WaitForExit();
+                        if (pnpDriverInstall.ExitCode != 0)
                         {
-                            MessageBox.Show("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                            WriteLog("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                            Console.WriteLine("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                            if (!isConsole)
+                            {
+                                MessageBox.Show("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                            }
+                            returnVal = -1;
                         }
-                        returnVal = -1;
                     }
-                    else
-                    {
-                        returnVal = 0;
-                    }
-                    return returnVal;
                 }
-
-                if (is64_bit)
+                else if (is64_bit)
                 {
                     var targetOriginalNames = new List<string> { "usbkey.inf", "usbkey64.inf" };
                     // Drivers are found by their original inf names, so both the 32-bit and the
@@ -633,6 +631,12 @@ namespace Install
                                 pnputil.Start();
                                 string output = pnputil.StandardOutput.ReadToEnd();
                                 pnputil.WaitForExit();
+                                if (pnputil.ExitCode != 0)
+                                {
+                                    WriteLog($"Failed to delete driver {name}: {pnputil.ExitCode}\n{output}");
+                                    returnVal = -1;
+                                    continue;
+                                }
                                 WriteLog($"Deleted driver {name}:\n{output}");
                             }
                             catch (Exception ex)
@@ -646,10 +650,9 @@ namespace Install
                     else
                     {
                         WriteLog("No matching drivers found.");
-                        // Finding no matching driver counts as a failed uninstall, but the service
-                        // and file removal below still run. Only the returned value marks the
-                        // failure.
-                        returnVal = -1;
+                        // A driverless install stages no driver, so there is none to remove: as
+                        // DPInst's missing drivers on 32-bit, this is no failure.
+                        returnVal = 0;
                     }
                 }
                 else //32 bit driver installation.
@@ -783,12 +786,13 @@ namespace Install
                         pnpDriverInstall.StartInfo.CreateNoWindow = true;
                         // pnputil is run from the System32 path on the system drive, through cmd
                         // /c, so the exit code checked is the one cmd passes on from pnputil.
-                        pnpDriverInstall.StartInfo.Arguments = $"/c { systemDirectory}Windows\\System32\\pnputil.exe /add-driver {infpath} /Install";
+                        pnpDriverInstall.StartInfo.Arguments = $"/c { systemDirectory}Windows\\System32\\pnputil.exe /add-driver \"{infpath}\" /Install";
                         pnpDriverInstall.Start();
                         pnpDriverInstall.WaitForExit();
                         // pnputil exit code 259 is accepted as success; the message below gives
-                        // its meaning. All other non-zero codes fail the driver install.
-                        if (pnpDriverInstall.ExitCode != 0 && pnpDriverInstall.ExitCode != 259)
+                        // its meaning. So is 3010, installed with a reboot required. All other
+                        // non-zero codes fail the driver install.
+                        if (pnpDriverInstall.ExitCode != 0 && pnpDriverInstall.ExitCode != 259 && pnpDriverInstall.ExitCode != 3010)
                         {
                             Console.WriteLine("Possible error while installing drivers: " + pnpDriverInstall.ExitCode);
                             WriteLog("Possible error while installing drivers: " + pnpDriverInstall.ExitCode);
@@ -821,10 +825,10 @@ namespace Install
                     driverInstall.StartInfo.RedirectStandardOutput = true;
                     driverInstall.StartInfo.RedirectStandardError = true;
                     driverInstall.StartInfo.CreateNoWindow = true;
-                    driverInstall.StartInfo.Arguments = $"/c { systemDirectory}Windows\\System32\\pnputil.exe /add-driver {fullpath} /Install";
+                    driverInstall.StartInfo.Arguments = $"/c { systemDirectory}Windows\\System32\\pnputil.exe /add-driver \"{fullpath}\" /Install";
                     driverInstall.Start();
                     driverInstall.WaitForExit();
-                    if (driverInstall.ExitCode != 0 && driverInstall.ExitCode != 259)
+                    if (driverInstall.ExitCode != 0 && driverInstall.ExitCode != 259 && driverInstall.ExitCode != 3010)
 					{
                         Console.WriteLine("Possible error while installing drivers: " + driverInstall.ExitCode);
                         WriteLog("Possible error while installing drivers: " + driverInstall.ExitCode);

@@ -433,6 +433,10 @@ namespace Install
                             server = temp.GetString(bytes, 0, bytesRead);
                             fs.Close();
                         }
+                        else
+                        {
+                            server = "Not specified";
+                        }
                     }
                     catch
                     {

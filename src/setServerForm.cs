@@ -52,9 +52,12 @@ namespace Install
             if(Validate_Text())
             {
                   
-                if (!IPBox1.Text.Equals("0") || !IPBox2.Text.Equals("0") || !IPBox3.Text.Equals("0") || !IPBox4.Text.Equals("0"))
+                // The address is built from the numbers that Validate_Text accepted, so a box such
+                // as "010", "+0" or " 7" is read as the decimal number it holds.
+                byte[] octets = { byte.Parse(IPBox1.Text), byte.Parse(IPBox2.Text), byte.Parse(IPBox3.Text), byte.Parse(IPBox4.Text) };
+                if (octets[0] != 0 || octets[1] != 0 || octets[2] != 0 || octets[3] != 0)
                 {
-                    Installer.setIPAddress(IPAddress.Parse(IPBox1.Text + "." + IPBox2.Text + "." + IPBox3.Text + "." + IPBox4.Text));
+                    Installer.setIPAddress(new IPAddress(octets));
                 }
                 else
                 {

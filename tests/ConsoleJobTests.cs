@@ -120,13 +120,15 @@ namespace Install.Tests
             Assert.False(File.Exists(Host.System32 + "ppmon64.exe"));
         }
 
-        [Fact]
-        public void UninstallRemovesTheDriverTheServiceAndTheFiles()
+        [Theory]
+        [InlineData("AMD64")]
+        [InlineData("ARM64")]
+        public void UninstallRemovesTheDriverTheServiceAndTheFiles(string architecture)
         {
-            Host.Run("/Q /S /D");
+            Host.Run("/Q /S /D", architecture: architecture);
             Assert.Single(Host.Drivers());
 
-            var (exit, _) = Host.Run("/Q /U");
+            var (exit, _) = Host.Run("/Q /U", architecture: architecture);
 
             Assert.Equal(0, exit);
             Assert.Empty(Host.Drivers());
@@ -136,14 +138,14 @@ namespace Install.Tests
         }
 
         [Fact]
-        public void UninstallWithNoDriverToRemoveFailsYetRemovesTheRest()
+        public void UninstallAfterADriverlessInstallSucceedsAndRemovesTheRest()
         {
             Host.Run("/Q /S /F");
 
             var (exit, output) = Host.Run("/U");
 
-            Assert.Equal(1, exit);
-            Assert.Contains("Uninstall exited with errors", output);
+            Assert.Equal(0, exit);
+            Assert.Contains("Uninstall successful!", output);
             Assert.False(File.Exists(Host.KLServer));
             Assert.Empty(Host.Files(Host.SysWow64));
         }

@@ -50,7 +50,8 @@ namespace Install.Tests
             File.WriteAllText(Path.Combine(values, "values.xml"), $"<values><value name=\"ProductName\" type=\"string\">{productName}</value></values>");
             var start = new ProcessStartInfo(Path.Combine(Repo, "run"), args) { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables.Remove("DISPLAY"); // a message box fails the run instead of waiting for a click
-            start.EnvironmentVariables["TMPDIR"] = NewFolder();
+            // A temp folder with a space in its path, as under a user profile such as C:\Users\Jane Doe.
+            start.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(NewFolder(), "Jane Doe")).FullName;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             start.EnvironmentVariables["PROCESSOR_ARCHITECTURE"] = architecture;
             using (var process = Process.Start(start))

@@ -193,13 +193,16 @@ namespace Install.Tests
                 Assert.Equal("Currently selected server: 10.0.0.7", ServerLabel(window));
                 Click(window, "SetServerButton");
                 Assert.Equal("Currently selected server: keyserver", ServerLabel(window));
+                Click(window, "SetServerButton");
+                Assert.Equal("Currently selected server: 10.0.0.7", ServerLabel(window));
             },
             dialog =>
             {
                 instructions = Find<Label>(dialog, "Instructions_Label").Text;
                 Select("keyserver", "10", "0", "0", "7")(dialog);
             },
-            Select("keyserver", "0", "0", "0", "0"));
+            Select("keyserver", "0", "0", "0", "0"),
+            Select("", "010", "+0", " 0", "7"));
 
             Assert.Empty(messages);
             Assert.Contains("OR by its IP address", instructions);
