@@ -575,23 +575,23 @@ namespace Install
                     // staged usbkey64.inf packages are looked up first.
                     foreach (var publishedName in FindOemInfNames(new List<string> { "usbkey64.inf" }))
                     {
-                        Process pnpDriverInstall = new Process();
+                        Process pnpDriverUninstall = new Process();
 
-                        pnpDriverInstall.StartInfo.FileName = "pnputil.exe";
-                        pnpDriverInstall.StartInfo.UseShellExecute = false;
-                        pnpDriverInstall.StartInfo.RedirectStandardOutput = true;
-                        pnpDriverInstall.StartInfo.RedirectStandardError = true;
-                        pnpDriverInstall.StartInfo.CreateNoWindow = true;
-                        pnpDriverInstall.StartInfo.Arguments = "/delete-driver " + publishedName + " /uninstall";
-                        pnpDriverInstall.Start();
-                        pnpDriverInstall.WaitForExit();
-                        if (pnpDriverInstall.ExitCode != 0)
+                        pnpDriverUninstall.StartInfo.FileName = "pnputil.exe";
+                        pnpDriverUninstall.StartInfo.UseShellExecute = false;
+                        pnpDriverUninstall.StartInfo.RedirectStandardOutput = true;
+                        pnpDriverUninstall.StartInfo.RedirectStandardError = true;
+                        pnpDriverUninstall.StartInfo.CreateNoWindow = true;
+                        pnpDriverUninstall.StartInfo.Arguments = "/delete-driver " + publishedName + " /uninstall";
+                        pnpDriverUninstall.Start();
+                        pnpDriverUninstall.WaitForExit();
+                        if (pnpDriverUninstall.ExitCode != 0)
                         {
-                            WriteLog("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
-                            Console.WriteLine("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                            WriteLog("Error detected on pnp util uninstall: " + pnpDriverUninstall.ExitCode);
+                            Console.WriteLine("Error detected on pnp util uninstall: " + pnpDriverUninstall.ExitCode);
                             if (!isConsole)
                             {
-                                MessageBox.Show("Error detected on pnp util uninstall: " + pnpDriverInstall.ExitCode);
+                                MessageBox.Show("Error detected on pnp util uninstall: " + pnpDriverUninstall.ExitCode);
                             }
                             returnVal = -1;
                         }
@@ -678,8 +678,8 @@ namespace Install
                     // The processes are captured before the service is stopped, so the waits below
                     // can block until they have actually exited. Only then can their files be
                     // deleted.
-                    Process proc1 = processes.FirstOrDefault(p => p.ProcessName == "ppmon");
-                    Process proc2 = processes.FirstOrDefault(p => p.ProcessName == "klserver");
+                    Process ppmonProcess = processes.FirstOrDefault(p => p.ProcessName == "ppmon");
+                    Process klserverProcess = processes.FirstOrDefault(p => p.ProcessName == "klserver");
 
                     if (isKLServerRunning)
                     {
@@ -699,8 +699,8 @@ namespace Install
                         MessageBox.Show("Removing KLServer service failed with Exit Code: " + returnVal, "Uninstall error:", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return returnVal;
                     }
-                    proc2?.WaitForExit();
-                    proc1?.WaitForExit();
+                    klserverProcess?.WaitForExit();
+                    ppmonProcess?.WaitForExit();
                 }
                 returnVal = driverResult;
 
