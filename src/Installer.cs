@@ -443,7 +443,7 @@ namespace Install
                             MessageBox.Show("Uninstall Successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
                     }
-                    exitCode = 0;
+                    exitCode = (int)exitStatus.INSTALL_UNINSTALL_SUCCESS;
                     return;
                 }
                 else
@@ -454,7 +454,7 @@ namespace Install
                     {
                         MessageBox.Show("Uninstall Failed!\n Please report any errors to DALRORO support at support@dalroro.com", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
-                    exitCode = 1;
+                    exitCode = (int)exitStatus.UNINSTALL_ERROR;
                     return;
                 }
             }
@@ -464,7 +464,7 @@ namespace Install
             if (dongleType == (int)dongleTypeSelected.NONE && installType != (int)installTypeSelected.INSTALL_CLIENT)
             {
                 Console.WriteLine("No Dongle Type selected. Aborting installation.");
-                exitCode = 2;
+                exitCode = (int)exitStatus.INVALID_PARAMETERS;
                 WriteLog("Invalid installation parameters. Exiting...\n");
                 return;
             }
@@ -473,7 +473,7 @@ namespace Install
             {
                 Console.WriteLine("No Installation Type selected. Aborting installation.");
                 WriteLog("Invalid installation parameters. Exiting...\n");
-                exitCode = 2;
+                exitCode = (int)exitStatus.INVALID_PARAMETERS;
                 return;
             }
 
@@ -485,7 +485,7 @@ namespace Install
                 value = RunDriverInstaller("/F ");
                 if (value != 0)
                 {
-                    exitCode = 3;
+                    exitCode = (int)exitStatus.DRIVER_INSTALLATION_ERROR;
                     WriteLog("Error during driver installation. Error: " + value + "\n");
                     Console.WriteLine("Error during driver installation. Error: " + value);
                 }
@@ -505,7 +505,7 @@ namespace Install
                         value = DoLocalInstall();
                         if (value != 0)
                         {
-                            exitCode = 4;
+                            exitCode = (int)exitStatus.LOCAL_INSTALL_ERROR;
                             
                         }
                         break;
@@ -515,7 +515,7 @@ namespace Install
                         value = DoClientInstall();
                         if (value != 0)
                         {
-                            exitCode = 5;
+                            exitCode = (int)exitStatus.CLIENT_INSTALL_ERROR;
                         }
                         break;
                     case (int)installTypeSelected.INSTALL_SERVER:
@@ -524,14 +524,14 @@ namespace Install
                         value = DoServerInstall();
                         if (value != 0)
                         {
-                            exitCode = 6;
+                            exitCode = (int)exitStatus.SERVER_INSTALL_ERROR;
                         }
                         break;
                     default:
                         value = -1;
                         WriteLog("Invalid installation parameters. \n");
                         MessageBox.Show("Installation Type Error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        exitCode = 2;
+                        exitCode = (int)exitStatus.INVALID_PARAMETERS;
                         break;
                 }
             }
@@ -548,7 +548,7 @@ namespace Install
                 }
                 // exitCode is reset to 0 on success even in quiet mode; quiet only hides the
                 // messages.
-                exitCode = 0;
+                exitCode = (int)exitStatus.INSTALL_UNINSTALL_SUCCESS;
                 return;
             }
             else
