@@ -45,14 +45,14 @@ namespace Install
             SERVER_INSTALL_ERROR = 0x6,
             UNIDENTIFIED_INSTALL_ERROR = 0x7
         };
-        private enum installTypeSelected
+        internal enum installTypeSelected
         {
             NONE = 0x0,
             INSTALL_LOCAL = 0x1,
             INSTALL_CLIENT = 0x2,
             INSTALL_SERVER = 0x3
         };
-        private enum dongleTypeSelected
+        internal enum dongleTypeSelected
         {
             NONE = 0x0,
             DALRORO_3 = 0x1,

@@ -308,36 +308,36 @@ namespace Install
             {
                 if (driverless.Checked)
                 {
-                    Installer.setDongleType(1);
+                    Installer.setDongleType((int)Installer.dongleTypeSelected.DALRORO_3);
                 }
                 else if (driver.Checked)
                 {
-                    Installer.setDongleType(2);
+                    Installer.setDongleType((int)Installer.dongleTypeSelected.DALRORO_2);
                 }
 
                 if (standalone.Checked)
                 {
-                    Installer.setInstallType(1);
+                    Installer.setInstallType((int)Installer.installTypeSelected.INSTALL_LOCAL);
                 }
                 else if (client.Checked)
                 {
-                    Installer.setInstallType(2);
+                    Installer.setInstallType((int)Installer.installTypeSelected.INSTALL_CLIENT);
                 }
                 else if (server.Checked)
                 {
-                    Installer.setInstallType(3);
+                    Installer.setInstallType((int)Installer.installTypeSelected.INSTALL_SERVER);
                 }
             }
 
 
             if (!Installer.getUninstall())
             {
-                if (Installer.getDongleType() == 0 && Installer.getInstallType() != 2)   //no dongle selected, sysadmin not doing 'client' install
+                if (Installer.getDongleType() == (int)Installer.dongleTypeSelected.NONE && Installer.getInstallType() != (int)Installer.installTypeSelected.INSTALL_CLIENT)   //no dongle selected, sysadmin not doing 'client' install
                 {
                     MessageBox.Show("No Dongle Type selected. Please make a selection.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                if (Installer.getInstallType() == 0)   //no install type selected
+                if (Installer.getInstallType() == (int)Installer.installTypeSelected.NONE)   //no install type selected
                 {
                     MessageBox.Show("No Installation Type selected. Please make a selection", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
