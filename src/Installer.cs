@@ -1074,8 +1074,7 @@ namespace Install
         private static int DoServerInstall()
         {
             //Do client side, then server installation
-            int returnValue = 0x0;
-            returnValue = DoClientInstall();
+            int returnValue = DoClientInstall();
             if (returnValue != 0)
             {
                 return -1;
