@@ -673,13 +673,11 @@ namespace Install
                 // depends on.
                 if (DoesKLServerExist())
                 {
-                    Process[] processes = Process.GetProcesses();
-
                     // The processes are captured before the service is stopped, so the waits below
                     // can block until they have actually exited. Only then can their files be
                     // deleted.
-                    Process ppmonProcess = processes.FirstOrDefault(p => p.ProcessName == "ppmon");
-                    Process klserverProcess = processes.FirstOrDefault(p => p.ProcessName == "klserver");
+                    Process ppmonProcess = Process.GetProcessesByName("ppmon").FirstOrDefault();
+                    Process klserverProcess = Process.GetProcessesByName("klserver").FirstOrDefault();
 
                     if (isKLServerRunning)
                     {
